@@ -1,0 +1,6 @@
+namespace ApiModel {
+    public class AdvertHistoryItem {
+
+        public int advertRolId { get; set; }
+    }
+}

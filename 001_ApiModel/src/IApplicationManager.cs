@@ -1,0 +1,8 @@
+namespace ApiModel
+{
+    public interface IApplicationManager
+    {
+        void restart();
+        void exit();
+    }
+}

@@ -1,0 +1,8 @@
+namespace ApiModel
+{
+    public interface IDownloadble
+    {
+        string Url { get; }
+        string LocalFileName { get; set; }
+    }
+}

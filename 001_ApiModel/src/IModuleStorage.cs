@@ -1,0 +1,8 @@
+namespace ApiModel
+{
+    public interface IModuleStorage
+    {
+        object Load();
+        void Save(object module);
+    }
+}

@@ -1,0 +1,7 @@
+namespace ApiModel
+{
+    public interface IRol
+    {
+        string LocalFileName { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+using System.Threading.Tasks;
+
+namespace ApiModel
+{
+    public interface IScheduleCommand
+    {
+        object Arg { get; set; }
+        bool HasArg { get; }
+        Task Execute(ApplicationContext context);
+    }
+}

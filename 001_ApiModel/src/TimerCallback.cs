@@ -1,0 +1,4 @@
+namespace ApiModel
+{
+    public delegate void TimerCallback();
+}

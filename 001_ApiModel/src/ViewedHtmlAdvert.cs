@@ -1,0 +1,6 @@
+using SQLite.Net.Attributes;
+
+namespace ApiModel {
+    public class ViewedHtmlAdvert : BaseDbObject {
+    }
+}
