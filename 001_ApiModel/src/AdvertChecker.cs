@@ -1,5 +1,5 @@
 using Newtonsoft.Json;
-using SQLite.Net;
+using SQLite;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -14,13 +14,13 @@ namespace ApiModel {
     public class AdvertChecker {
 
         private AudioPlayer Player;
-        Timer timer;
+        System.Threading.Timer timer;
         ApplicationContext context;
 
         public AdvertChecker(ApplicationContext context, AudioPlayer player) {
             Player = player;
             this.context = context;
-            timer = new Timer(Tick, null, 60000 - (DateTime.Now.Second * 1000 + DateTime.Now.Millisecond), 60000);
+            timer = new System.Threading.Timer(Tick, null, 60000 - (DateTime.Now.Second * 1000 + DateTime.Now.Millisecond), 60000);
         }
 
         private bool checkAdvertTime(Advert a) {

@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
@@ -9,8 +10,8 @@ namespace ApiModel
 {
     public class ApiRequest
     {
-        public const string HTML_ADVERT_URL = "https://lk.cyderex.example/htmladvert.php";
-        public const string API_URL = "http://api.staging.cyderex.example/v2/";
+        public static string HTML_ADVERT_URL = ConfigurationManager.AppSettings["HtmlAdvertUrl"] ?? "https://lk.cyderex.example/htmladvert.php";
+        public static string API_URL = ConfigurationManager.AppSettings["ApiUrl"] ?? "http://api.staging.cyderex.example/v2/";
 
         private JObject json;
         private string authUid;

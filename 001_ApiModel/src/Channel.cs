@@ -37,7 +37,7 @@ namespace ApiModel
         {
             int summQ = Quota.Sum(q => q.Value);
             
-            float corrector = ctx.Get<ApiModulesRegistry>().Module<ConfigModule>().TracksOnChannel / summQ;
+            float corrector = (float)ctx.Get<ApiModulesRegistry>().Module<ConfigModule>().TracksOnChannel / summQ;
 
             foreach (var tag in Quota.Keys)
             {

@@ -1,14 +1,14 @@
 using System.Threading.Tasks;
-using SQLite.Net.Async;
-using SQLite.Net;
+using SQLite;
+using SQLite;
 
 namespace ApiModel
 {
     public class Database : SQLiteAsyncConnection
     {
 
-        public Database(System.Func<SQLiteConnectionWithLock> func)
-            : base(func)
+        public Database(string databasePath)
+            : base(databasePath)
         {
 
         }
@@ -22,6 +22,12 @@ namespace ApiModel
             await CreateTableAsync<MixChannelHistory>();
             await CreateTableAsync<ViewedHtmlAdvert>();
             await ExecuteAsync("VACUUM");
+        }
+
+        // sqlite-net-pcl's DeleteAllAsync(TableMapping) hides the extension for a list of objects
+        public Task DeleteAllAsync(System.Collections.IEnumerable objects)
+        {
+            return SQLiteNetExtensionsAsync.Extensions.AsyncExtensions.DeleteAllAsync(this, objects);
         }
 
     }

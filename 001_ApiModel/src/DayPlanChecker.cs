@@ -11,7 +11,7 @@ namespace ApiModel
     public class DayPlanChecker {
         private const string LOG_WHERE = "DayPlans";
         AudioPlayer Player;
-        Timer timer;
+        System.Threading.Timer timer;
         ApplicationContext context;
         DayPlanSchedule currentDayPlanSchedule;
         
@@ -19,7 +19,7 @@ namespace ApiModel
         {
             Player = player;
             this.context = context;
-            timer = new Timer(Tick,null,60000- (DateTime.Now.Second*1000 + DateTime.Now.Millisecond), 60000);
+            timer = new System.Threading.Timer(Tick,null,60000- (DateTime.Now.Second*1000 + DateTime.Now.Millisecond), 60000);
             context.Get<ApiModulesRegistry>().OnModuleUpdate += DayPlanChecker_OnModuleUpdate;
         }
 
@@ -41,7 +41,7 @@ namespace ApiModel
 
         }
 
-        public async void Tick(object sender)
+        public async void Tick(object sender = null)
         {
             
             DateTime dt = DateTime.Now;

@@ -21,7 +21,7 @@ namespace ApiModel
             AddLog(tag, w, text, null);
         }
 
-        public abstract void AddLog(string tag, string w, string text, object extended);
+        public abstract void AddLog(string tag, string w, string text, object extended = null);
 
         public void Add(string tag, string w, string text, object extended)
         {

@@ -1,5 +1,5 @@
 using SQLiteNetExtensions.Attributes;
-using SQLite.Net.Attributes;
+using SQLite;
 
 namespace ApiModel
 {

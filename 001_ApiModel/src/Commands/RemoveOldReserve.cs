@@ -238,7 +238,7 @@ namespace ApiModel.Commands
 		{
 			return Task.Run (() =>
 				{
-					return context.Get<Database>().DropTableAsync<LogRecord>();
+					return context.Get<Database>().DeleteAllAsync<LogRecord>();
 				});
 		}
 

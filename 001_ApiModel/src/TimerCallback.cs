@@ -1,4 +1,0 @@
-namespace ApiModel
-{
-    public delegate void TimerCallback();
-}

@@ -1,0 +1,114 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace ApiModel.Tests
+{
+    public class ReserveTests
+    {
+        // Answers track?tag= and track?id= as the API does: the id in TrackId, the file name in Content-Disposition.
+        public static FakeApi TrackServer(int firstId = 100)
+        {
+            int next = firstId;
+            return new FakeApi((req, body, resp) =>
+            {
+                string id = req.QueryString["id"] ?? (next++).ToString();
+                resp.AddHeader("TrackId", id);
+                resp.AddHeader("Content-Disposition", $"attachment; filename=\"{id}.mp3\"");
+                FakeApi.Send(resp, "audio " + id);
+            });
+        }
+
+        internal static void DownloadAndWait(TestApp app, Channel ch)
+        {
+            var done = new TaskCompletionSource<bool>();
+            var controller = app.Ctx.Get<TracksDownloadController>();
+            controller.OnEndDownload += () => done.TrySetResult(true);
+            controller.DownloadChannel(ch);
+            Assert.True(done.Task.Wait(30000));
+        }
+
+        [Fact]
+        public void DownloadChannelFetchesTracksUntilTheQuotaIsFull()
+        {
+            using (var api = TrackServer())
+            using (var app = new TestApp())
+            {
+                var ch = app.AddChannel("1", new Dictionary<string, int> { ["rock"] = 60 });
+                for (int i = 1; i <= 57; i++)
+                    app.AddTrack(i, null, "rock");
+
+                DownloadAndWait(app, ch);
+
+                Assert.Equal(60, app.Db.Table<Track>().CountAsync().Result);
+                var tags = app.Db.Table<TrackTag>().Where(t => t.TrackId >= 100).ToListAsync().Result;
+                Assert.Equal(new[] { "rock", "rock", "rock" }, tags.Select(t => t.Name));
+                Assert.All(tags, t => Assert.True(File.Exists(Path.Combine(app.Folder, "Reserv", t.TrackId + ".mp3"))));
+                Assert.Contains(app.LogRecords(), l => l.Tag == Logs.TAG_INFO && l.Message.Contains("Successfull"));
+                Assert.Equal(3, api.Requests.Count(r => r.Request.Url.Query == "?tag=rock"));
+            }
+        }
+
+        [Fact]
+        public async Task AKnownTrackIdGivesTrackExistsException()
+        {
+            using (var api = TrackServer())
+            using (var app = new TestApp())
+            {
+                app.AddTrack(7);
+                var e = await Assert.ThrowsAsync<TrackExistsException>(() => app.Ctx.Get<TracksDownloadController>().DownloadTrackById(7));
+                Assert.Equal(7, e.Track.Id);
+                Assert.Equal("/v2/track?id=7", api.Requests.Single().Request.Url.PathAndQuery);
+            }
+        }
+
+        [Fact]
+        public void QuotasSummingPastTheChannelSizeStillAskForATag()
+        {
+            using (var app = new TestApp())
+            {
+                var ch = app.AddChannel("1", new Dictionary<string, int> { ["rock"] = 50, ["pop"] = 50 });
+                Assert.Equal("rock", ch.GetTagForDownload(app.Ctx).Result);
+            }
+        }
+
+        [Fact]
+        public async Task GetNextTrackPlaysAStoredTrackAndDropsOneWithoutFile()
+        {
+            using (var app = new TestApp())
+            {
+                var ch = app.AddChannel("1", new Dictionary<string, int> { ["rock"] = 2 });
+                var gone = app.AddTrack(1, null, "rock");
+                File.Delete(gone.LocalFileName);
+                await Assert.ThrowsAsync<FileNotFoundException>(() => ch.GetNextTrack(app.Ctx));
+                Assert.Null(await app.Db.FindAsync<Track>(1));
+
+                app.AddTrack(2, DateTime.UtcNow.AddDays(-1), "rock");
+                var track = await ch.GetNextTrack(app.Ctx);
+
+                Assert.Equal(2, track.Id);
+                var stored = await app.Db.GetAsync<Track>(2);
+                Assert.True(stored.LastPlayed > DateTime.UtcNow.AddMinutes(-1));
+            }
+        }
+
+        [Fact]
+        public async Task TrackDeleteRemovesRowTagsAndFile()
+        {
+            using (var app = new TestApp())
+            {
+                var track = app.AddTrack(3, null, "rock", "pop");
+                app.AddTrack(4, null, "rock");
+
+                Assert.False(await track.Delete(app.Db));
+
+                Assert.Null(await app.Db.FindAsync<Track>(3));
+                Assert.Equal(new[] { 4 }, (await app.Db.Table<TrackTag>().ToListAsync()).Select(t => t.TrackId));
+                Assert.False(File.Exists(track.LocalFileName));
+            }
+        }
+    }
+}
