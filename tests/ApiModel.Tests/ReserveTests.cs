@@ -22,12 +22,13 @@ namespace ApiModel.Tests
             });
         }
 
-        internal static void DownloadAndWait(TestApp app, Channel ch)
+        // Runs start, then waits until the download controller has ended the given number of downloads.
+        internal static void DownloadAndWait(TestApp app, Action start, int downloads = 1)
         {
             var done = new TaskCompletionSource<bool>();
             var controller = app.Ctx.Get<TracksDownloadController>();
-            controller.OnEndDownload += () => done.TrySetResult(true);
-            controller.DownloadChannel(ch);
+            controller.OnEndDownload += () => { if (--downloads == 0) done.TrySetResult(true); };
+            start();
             Assert.True(done.Task.Wait(30000));
         }
 
@@ -38,10 +39,9 @@ namespace ApiModel.Tests
             using (var app = new TestApp())
             {
                 var ch = app.AddChannel("1", new Dictionary<string, int> { ["rock"] = 60 });
-                for (int i = 1; i <= 57; i++)
-                    app.AddTrack(i, null, "rock");
+                app.AddTracks(1, 57, "rock");
 
-                DownloadAndWait(app, ch);
+                DownloadAndWait(app, () => app.Ctx.Get<TracksDownloadController>().DownloadChannel(ch));
 
                 Assert.Equal(60, app.Db.Table<Track>().CountAsync().Result);
                 var tags = app.Db.Table<TrackTag>().Where(t => t.TrackId >= 100).ToListAsync().Result;

@@ -144,6 +144,14 @@ namespace ApiModel.Tests
             return track;
         }
 
+        // Unplayed tracks without files, enough for the quota counts.
+        public void AddTracks(int firstId, int count, string tag)
+        {
+            var ids = Enumerable.Range(firstId, count).ToList();
+            Db.InsertAllAsync(ids.Select(id => new Track { Id = id, LocalFileName = id + ".mp3", Downloaded = DateTime.Now })).Wait();
+            Db.InsertAllAsync(ids.Select(id => new TrackTag { TrackId = id, Name = tag })).Wait();
+        }
+
         public List<LogRecord> LogRecords() => Db.Table<LogRecord>().ToListAsync().Result;
 
         public void Dispose()

@@ -1,0 +1,139 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace ApiModel.Tests
+{
+    public class CheckerTests
+    {
+        static Schedule SetBass(string id, int level, DateTime time, bool enabled = true, params int[] weekdays)
+        {
+            return new Schedule { Id = id, Enabled = enabled, Time = time, Weekdays = new HashSet<int>(weekdays), action = "SetBassLevel", action_arg = level.ToString() };
+        }
+
+        [Fact]
+        public async Task ScheduleCheckerRunsOnlyWhatIsDueNow()
+        {
+            using (var app = new TestApp())
+            {
+                var monday = new DateTime(2026, 12, 14, 3, 7, 0);
+                app.Module<ScheduleModule>().Objects.AddRange(new[]
+                {
+                    new Schedule { Id = "1", Enabled = true, Time = monday, Weekdays = new HashSet<int>(), action = "NoSuchCommand" },
+                    SetBass("2", 10, monday, true, 0, 3),
+                    SetBass("3", 20, monday, false),
+                    SetBass("4", 30, monday.AddMinutes(1)),
+                    SetBass("5", 40, monday, true, 6),
+                    SetBass("6", 50, monday),
+                });
+                app.Module<ScheduleModule>().Objects.Add(new Schedule { Id = "7", Deleted = true, Enabled = true, Time = monday, Weekdays = new HashSet<int>(), action = "StopPlay" });
+
+                await new ScheduleChecker(app.Ctx).Run(monday.AddSeconds(30));
+
+                Assert.Equal(new[] { "SetBassLevel 10", "SetBassLevel 50" }, app.Player.Calls);
+                Assert.Contains(app.LogRecords(), l => l.Tag == Logs.TAG_ERROR && l.Where == "Schedules");
+            }
+        }
+
+        [Fact]
+        public void DayPlanCheckerStartsThePlannedChannelAndPausesAtItsEnd()
+        {
+            using (var app = new TestApp())
+            {
+                app.AddChannel("1", new Dictionary<string, int> { ["rock"] = 1 });
+                app.Module<MixModule>().Objects.Add(new MixChannel { Id = "m1", Quota = new Dictionary<string, int> { ["1"] = 1 } });
+                var plans = app.Module<DayPlansModule>();
+                plans.Enabled = true;
+                int today = ((int)DateTime.Now.DayOfWeek + 6) % 7;
+                DateTime now = DateTime.Now;
+                var plan = new DayPlanSchedule { Id = "1", DayOfWeek = today, StartTime = now.AddMinutes(-1).ToString("HH:mm"), EndTime = now.AddMinutes(2).ToString("HH:mm"), ChannelId = "m1" };
+                plans.Objects.Add(plan);
+
+                app.Player.DayPlanChecker.Tick();
+                plan.EndTime = now.ToString("HH:mm");
+                app.Player.DayPlanChecker.Tick();
+                plan.EndTime = now.AddMinutes(2).ToString("HH:mm");
+                plan.ChannelId = "1";
+                app.Player.DayPlanChecker.Tick();
+
+                Assert.Equal(new[] { "StartPlay m1", "PausePlay", "StartPlay 1" }, app.Player.Calls);
+            }
+        }
+
+        // Runs the advert checker's minute tick and waits for what it hands the player.
+        static void AdvertTick(TestApp app, int calls)
+        {
+            typeof(AdvertChecker).GetMethod("Tick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(app.Player.AdvertChecker, new object[] { null });
+            for (int i = 0; i < 200 && app.Player.Calls.Count < calls; i++)
+                Thread.Sleep(50);
+            Assert.Equal(calls, app.Player.Calls.Count);
+        }
+
+        static Advert DueAdvert(string id, bool rotation, params int[] rols)
+        {
+            DateTime now = DateTime.Now;
+            DateTime minute = new DateTime(now.Year, now.Month, now.Day, now.Hour, now.Minute, 0);
+            return new Advert
+            {
+                Id = id, Enabled = true, Rotation = rotation, DateStart = now.AddDays(-1), DateEnd = now.AddDays(1),
+                TimeStart = minute.AddMinutes(-30), TimeEnd = minute.AddHours(1), Interval = 15,
+                AdvertRolIds = rols.ToList(), Weekdays = new HashSet<int>()
+            };
+        }
+
+        [Fact]
+        public void AdvertCheckerPlaysTheRolsOfADueAdvertFetchingAMissingFile()
+        {
+            using (var api = new FakeApi((req, body, resp) => FakeApi.Send(resp, "rol")))
+            using (var app = new TestApp())
+            {
+                var adverts = app.Module<AdvertModule>();
+                adverts.Enabled = true;
+                app.AddTrack(1);
+                adverts.AvailableRols = new List<AdvertRol>
+                {
+                    new AdvertRol { Id = 1, LocalFileName = app.Db.GetAsync<Track>(1).Result.LocalFileName },
+                    new AdvertRol { Id = 2, Url = api.BaseUrl + "files/jingle.mp3" },
+                };
+                adverts.Objects.Add(DueAdvert("10", false, 1, 2));
+                var notDue = DueAdvert("11", false, 3);
+                notDue.TimeStart = notDue.TimeStart.AddMinutes(1);
+                adverts.Objects.Add(notDue);
+
+                AdvertTick(app, 1);
+
+                Assert.Equal("PlayRols 1.mp3,jingle.mp3", app.Player.Calls[0]);
+                Assert.Equal("/files/jingle.mp3", api.Requests.Single().Request.Url.AbsolutePath);
+                Assert.NotNull(app.NewRegistry().Module<AdvertModule>().AvailableRols[1].LocalFileName);
+            }
+        }
+
+        [Fact]
+        public async Task AdvertRotationTakesANewRolThenTheLeastRecentlyPlayed()
+        {
+            using (var app = new TestApp())
+            {
+                var adverts = app.Module<AdvertModule>();
+                adverts.Enabled = true;
+                adverts.AvailableRols = new[] { 1, 2, 3 }.Select(id => new AdvertRol { Id = id, LocalFileName = $"rol{id}.mp3" }).ToList();
+                adverts.Objects.Add(DueAdvert("10", true, 1, 2, 3));
+                await app.Db.InsertAllAsync(new[]
+                {
+                    new AdvertRolHistory { AdvertId = 10, AdvertRolId = 1, LastPlayed = DateTime.Now.AddDays(-2) },
+                    new AdvertRolHistory { AdvertId = 10, AdvertRolId = 2, LastPlayed = DateTime.Now.AddDays(-1) },
+                });
+
+                AdvertTick(app, 1);
+                AdvertTick(app, 2);
+
+                Assert.Equal(new[] { "PlayRols rol3.mp3", "PlayRols rol1.mp3" }, app.Player.Calls);
+                var history = await app.Db.Table<AdvertRolHistory>().OrderBy(h => h.LastPlayed).ToListAsync();
+                Assert.Equal(new[] { 2, 3, 1 }, history.Select(h => h.AdvertRolId));
+            }
+        }
+    }
+}
