@@ -31,7 +31,7 @@ namespace ApiModel
             AuthUid = authUid;
         }
 
-        public async Task<HttpResponseMessage> getAsync(string url, bool ensureSuccess = true, bool autoRedirect = true)
+        public async Task<HttpResponseMessage> getAsync(string url, bool ensureSuccess = true, bool autoRedirect = true, HttpCompletionOption completion = HttpCompletionOption.ResponseContentRead)
         {
             HttpRequestMessage req = new HttpRequestMessage
             {
@@ -42,7 +42,7 @@ namespace ApiModel
 
             var httpClient = new HttpClient(new WebRequestHandler { ReadWriteTimeout = Timeout, AllowAutoRedirect = autoRedirect });
 
-            var response = await httpClient.SendAsync(req);
+            var response = await httpClient.SendAsync(req, completion);
             if (ensureSuccess) response.EnsureSuccessStatusCode();
 
             if (!response.Headers.Contains(VERIFY_HEADER))

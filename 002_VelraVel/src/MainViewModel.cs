@@ -307,6 +307,11 @@ namespace VelraVel
                 w._mainFrame.Navigate(new MessagesPage() { DataContext = new MessagesViewModel() });
             });
 
+            OpenBgVideoCommand = new RelayCommand<MainWindow>((w) =>
+            {
+                w._mainFrame.Navigate(new VideosPage() { DataContext = new VideosPageViewModel() });
+            });
+
             SwitchWindowOnTop = new RelayCommand((o) =>
             {
                 WindowOnTop = !WindowOnTop;
@@ -324,7 +329,7 @@ namespace VelraVel
                 ApiHttpClient htmlAdCli = new ApiHttpClient(context.Get<AppSettings>().Guid);
                 try
                 {
-                    var response = await htmlAdCli.getAsync("https://lk.cyderex.example/htmladvert.php", false, false);
+                    var response = await htmlAdCli.getAsync(ApiRequest.HTML_ADVERT_URL, false, false);
                     // Only responses with a status below 400 are considered. Anything else ends
                     // the tick silently.
                     if ((int)response.StatusCode < 400)
@@ -347,7 +352,7 @@ namespace VelraVel
                             // same URL.
                             mw.Invoke(() =>
                             {
-                                mw._mainFrame.Navigate(new HtmlPage() { Url = "https://lk.cyderex.example/htmladvert.php", HtmlAdvertId = htmlAdvertId });
+                                mw._mainFrame.Navigate(new HtmlPage() { Url = ApiRequest.HTML_ADVERT_URL, HtmlAdvertId = htmlAdvertId });
                             });
                         }
                     }

@@ -1,0 +1,12 @@
+namespace VelraVel
+{
+    using System.Windows.Controls;
+
+    public partial class MessagesPage : Page
+    {
+        public MessagesPage()
+        {
+            InitializeComponent();
+        }
+    }
+}

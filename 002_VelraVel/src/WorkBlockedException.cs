@@ -1,0 +1,11 @@
+namespace VelraVel
+{
+    using System;
+
+    public class WorkBlockedException : Exception
+    {
+        public WorkBlockedException() : base("Время работы исчерпано")
+        {
+        }
+    }
+}
