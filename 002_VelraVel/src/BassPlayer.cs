@@ -293,6 +293,9 @@ namespace VelraVel
         
         public override void SetBassLevel(int bl)
         {
+            // SyncStartPlay applies AppSettings.BassLevel to every new stream
+            Context.Get<AppSettings>().BassLevel = bl;
+            Context.Get<AppSettings>().Save();
             BassH.Equalizer.SetBassLevel(bl);
         }
 
