@@ -156,7 +156,11 @@ namespace ApiModel.Tests
 
         public void Dispose()
         {
+            // The checkers' minute timers outlive the test: leave them nothing to do.
+            Module<AdvertModule>().Enabled = false;
+            Module<DayPlansModule>().Enabled = false;
             Db.CloseAsync().Wait();
+            Directory.Delete(Folder, true);
         }
     }
 }
