@@ -1,6 +1,5 @@
 using System.Threading.Tasks;
 using SQLite;
-using SQLite;
 
 namespace ApiModel
 {
@@ -22,12 +21,6 @@ namespace ApiModel
             await CreateTableAsync<MixChannelHistory>();
             await CreateTableAsync<ViewedHtmlAdvert>();
             await ExecuteAsync("VACUUM");
-        }
-
-        // sqlite-net-pcl's DeleteAllAsync(TableMapping) hides the extension for a list of objects
-        public Task DeleteAllAsync(System.Collections.IEnumerable objects)
-        {
-            return SQLiteNetExtensionsAsync.Extensions.AsyncExtensions.DeleteAllAsync(this, objects);
         }
 
     }

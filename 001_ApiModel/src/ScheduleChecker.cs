@@ -28,7 +28,9 @@ namespace ApiModel
         {
             int dayOfWeek = (int)dt.DayOfWeek - 1;
             if (dayOfWeek < 0) dayOfWeek = 6;
-            var schedules = context.Get<ApiModulesRegistry>().Module<ScheduleModule>().Objects
+            ScheduleModule sm = context.Get<ApiModulesRegistry>().Module<ScheduleModule>();
+            if (!sm.Enabled) return;
+            var schedules = sm.Objects
                 .Where(s => s.Enabled && !s.Deleted)
                 .Where(s => s.Time != null && s.Time.Value.Hour == dt.Hour && s.Time.Value.Minute == dt.Minute)
                 .Where(s => s.Weekdays.Count == 0 || s.Weekdays.Contains(dayOfWeek)).ToList();

@@ -33,7 +33,7 @@ namespace VelraVel
             Url = url;
             startProc = (h, c, d, u) => onStartPlay(this);
             preEndProc = (h, c, d, u) => onPreEnd(this);
-            downloadBreakProc = (h, c, d, u) => onDownloadBreak(this);
+            downloadBreakProc = (h, c, d, u) => { if (d == 0) onDownloadBreak(this); }; // 0 = stalled, 1 = resumed
             stopProc = (h, c, d, u) => onStop(this);
         }
 

@@ -137,13 +137,21 @@ namespace VelraVel
             Videos = l.ToArray();
 
             // Items are matched by == against the same BackgroundVideo objects taken from
-            // videoController.Videos. First() throws when an event names a video that has no item.
-            videoController.OnDownloadProgress += (v, p) => { Videos.Where(vi => vi.Video == v).First().Percent = p; };
+            // videoController.Videos. Only this view model's item that is downloading the video
+            // reacts; the events of other view models' downloads, or of videos that a later
+            // exchange replaced, are ignored.
+            videoController.OnDownloadProgress += (v, p) =>
+            {
+                VideoItem vi = Videos.FirstOrDefault(v2 => v2.Video == v && v2.isDowloading);
+                if (vi == null) return;
+                vi.Percent = p;
+            };
             videoController.OnDownloadComplete += v =>
             {
                 // On completion, the flag is cleared, which also refreshes isDownloaded. The video
                 // then plays in the background window, which is recreated if it was closed.
-                VideoItem vi = Videos.Where(v2 => v2.Video == v).First();
+                VideoItem vi = Videos.FirstOrDefault(v2 => v2.Video == v && v2.isDowloading);
+                if (vi == null) return;
                 vi.isDowloading = false;
                 BGVideoWindow.Play(vi.Video);
             };

@@ -31,6 +31,7 @@ namespace ApiModel.Tests
                     SetBass("6", 50, monday),
                 });
                 app.Module<ScheduleModule>().Objects.Add(new Schedule { Id = "7", Deleted = true, Enabled = true, Time = monday, Weekdays = new HashSet<int>(), action = "StopPlay" });
+                app.Module<ScheduleModule>().Enabled = true;
 
                 await new ScheduleChecker(app.Ctx).Run(monday.AddSeconds(30));
 

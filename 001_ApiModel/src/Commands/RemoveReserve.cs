@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using ApiModel.Api;
+using SQLiteNetExtensionsAsync.Extensions;
 
 namespace ApiModel.Commands
 {
