@@ -1,6 +1,7 @@
 // Stand-in for the API server that the players talk to (that server commands the players and
 // can't be had). It serves the data folder it is given, on 127.0.0.1 only:
-//   POST /v2/            modules newer than the versions sent, put_* stored under received/, wta 0
+//   POST /v2/            modules newer than the versions sent, put_* stored under received/ (sent
+//                        messages also join modules/messages.json), wta 0
 //   GET  /v2/track       ?tag=T the next file of tracks/T (in turn, per device); ?id=N that file
 //   GET  /v2/video?id=N  videos/N.*
 //   GET  /files/<name>   files/<name>
@@ -74,6 +75,8 @@ string Exchange(string body, string device)
     }
 
     var request = JsonNode.Parse(body).AsObject();
+    if (request["put_messages"]?["messages"] is JsonArray sent)
+        AddMessages(sent);
     if (request["version"] is JsonObject versions)
     {
         foreach (var (name, version) in versions)
@@ -99,6 +102,20 @@ string Exchange(string body, string device)
 
     answer["wta"] = 0;
     return answer.ToJsonString();
+}
+
+// Sent messages join the conversation in the messages module, whose version goes up so that the
+// device takes it back (and clears what it marked as created).
+void AddMessages(JsonArray sent)
+{
+    string file = Path.Combine(data, "modules", "messages.json");
+    var module = File.Exists(file) ? JsonNode.Parse(File.ReadAllText(file)) : new JsonObject { ["version"] = 0, ["messages"] = new JsonArray() };
+    var messages = module["messages"].AsArray();
+    int id = messages.Select(m => int.Parse((string)m["id"])).DefaultIfEmpty(0).Max();
+    foreach (var m in sent)
+        messages.Add(new JsonObject { ["id"] = (++id).ToString(), ["dateTimeUtc"] = m["dateTimeUtc"]?.DeepClone(), ["message"] = m["message"]?.DeepClone() });
+    module["version"] = (int)module["version"] + 1;
+    File.WriteAllText(file, module.ToJsonString());
 }
 
 string NextTrack(string tag, string device)
@@ -136,5 +153,6 @@ void SendFile(HttpListenerResponse resp, string file, bool track)
         resp.AddHeader("TrackId", Path.GetFileNameWithoutExtension(file));
     resp.AddHeader("Content-Disposition", $"attachment; filename=\"{Path.GetFileName(file)}\"");
     byte[] bytes = File.ReadAllBytes(file);
+    resp.ContentLength64 = bytes.Length;
     resp.OutputStream.Write(bytes, 0, bytes.Length);
 }

@@ -1,5 +1,5 @@
-// Stand-in for Bass.Net and the BASS audio library (not served here). It hands out handles, keeps
-// attributes, reports success and calls back the syncs of a channel as if it played: the start
+// Stand-in for Bass.Net and the BASS audio library (not served here). It hands out handles, checks
+// them, reports success and calls back the syncs of a channel as if it played: the start
 // (a position sync at 0) once its mixer plays it, later positions and the end after the simulated
 // play time of a file. It makes no sound. Put the real Bass.Net.dll and bass.dll in its place.
 using System;
@@ -25,7 +25,6 @@ namespace Un4seen.Bass
 
     public class BASS_DEVICEINFO
     {
-        public string name;
         public int id;
     }
 
@@ -65,9 +64,7 @@ namespace Un4seen.Bass
             public double Position;
             public DateTime StartedAt;
             public CancellationTokenSource Timers;
-            public Dictionary<BASSAttribute, float> Attributes = new Dictionary<BASSAttribute, float> { [BASSAttribute.BASS_ATTRIB_VOL] = 1f };
             public Dictionary<int, Sync> Syncs = new Dictionary<int, Sync>();
-            public object Parameters;
         }
 
         internal static readonly object Lock = new object();
@@ -107,7 +104,6 @@ namespace Un4seen.Bass
         public static bool BASS_GetDeviceInfo(int device, BASS_DEVICEINFO info)
         {
             if (device < 0 || device > 1) return Fail(BASSError.BASS_ERROR_DEVICE);
-            info.name = device == 0 ? "No sound" : "Default";
             info.id = device;
             return true;
         }
@@ -200,12 +196,7 @@ namespace Un4seen.Bass
         public static bool BASS_ChannelSetAttribute(int handle, BASSAttribute attrib, float value)
         {
             lock (Lock)
-            {
-                Channel c = Get(handle);
-                if (c == null) return false;
-                c.Attributes[attrib] = value;
-                return true;
-            }
+                return Get(handle) != null;
         }
 
         // Slides at once: there is no sound to fade.
@@ -242,12 +233,7 @@ namespace Un4seen.Bass
         public static bool BASS_FXSetParameters(int handle, object par)
         {
             lock (Lock)
-            {
-                Channel fx = Get(handle);
-                if (fx == null) return false;
-                fx.Parameters = par;
-                return true;
-            }
+                return Get(handle) != null;
         }
 
         // Plays a source channel from its position: calls back each sync when its position, or the end, is reached.

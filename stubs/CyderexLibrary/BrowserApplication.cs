@@ -10,7 +10,6 @@ namespace CyderexLibrary
     {
         private const string CLIENTS_KEY = @"SOFTWARE\Clients\StartMenuInternet";
 
-        public string Name { get; private set; }
         public string Command { get; private set; }
 
         public static List<BrowserApplication> ListBrowsers()
@@ -27,7 +26,7 @@ namespace CyderexLibrary
                         {
                             string command = open?.GetValue(null) as string;
                             if (command != null)
-                                browsers.Add(new BrowserApplication { Name = name, Command = command.Trim('"') });
+                                browsers.Add(new BrowserApplication { Command = command.Trim('"') });
                         }
                     }
                 }

@@ -9,15 +9,11 @@ namespace System.Threading.Tasks.Schedulers
     public class LimitedConcurrencyLevelTaskScheduler : TaskScheduler
     {
         private readonly ConcurrentExclusiveSchedulerPair pair;
-        private readonly int maxDegreeOfParallelism;
 
         public LimitedConcurrencyLevelTaskScheduler(int maxDegreeOfParallelism)
         {
-            this.maxDegreeOfParallelism = maxDegreeOfParallelism;
             pair = new ConcurrentExclusiveSchedulerPair(Default, maxDegreeOfParallelism);
         }
-
-        public override int MaximumConcurrencyLevel => maxDegreeOfParallelism;
 
         protected override void QueueTask(Task task)
         {

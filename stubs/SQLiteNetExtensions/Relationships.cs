@@ -70,7 +70,7 @@ namespace SQLiteNetExtensions.Extensions
             return conn.Query(childMap, $"select * from \"{childMap.TableName}\" where \"{fk}\" = ?", pk);
         }
 
-        public static void GetChildren(this SQLiteConnection conn, object element, bool recursive = false)
+        public static void GetChildren(this SQLiteConnection conn, object element)
         {
             foreach (PropertyInfo p in element.GetType().GetProperties())
             {
@@ -90,11 +90,6 @@ namespace SQLiteNetExtensions.Extensions
                 else continue;
 
                 p.SetValue(element, related);
-                if (recursive && related != null)
-                {
-                    foreach (object o in related as IList ?? new[] { related })
-                        conn.GetChildren(o);
-                }
             }
         }
     }
@@ -104,17 +99,18 @@ namespace SQLiteNetExtensionsAsync.Extensions
 {
     public static class AsyncExtensions
     {
-        public static async Task<T> GetWithChildrenAsync<T>(this SQLiteAsyncConnection conn, object primaryKey, bool recursive = false) where T : new()
+        public static async Task<T> GetWithChildrenAsync<T>(this SQLiteAsyncConnection conn, object primaryKey) where T : new()
         {
             T result = default(T);
             await conn.RunInTransactionAsync(c =>
             {
                 result = c.Get<T>(primaryKey);
-                c.GetChildren(result, recursive);
+                c.GetChildren(result);
             });
             return result;
         }
 
+        // Reads one level of children: ApiModel asks for no recursive read.
         public static async Task<List<T>> GetAllWithChildrenAsync<T>(this SQLiteAsyncConnection conn, Expression<Func<T, bool>> filter = null, bool recursive = false) where T : new()
         {
             List<T> result = null;
@@ -123,7 +119,7 @@ namespace SQLiteNetExtensionsAsync.Extensions
                 var query = c.Table<T>();
                 result = (filter == null ? query : query.Where(filter)).ToList();
                 foreach (T element in result)
-                    c.GetChildren(element, recursive);
+                    c.GetChildren(element);
             });
             return result;
         }
