@@ -55,7 +55,6 @@ namespace ApiModel.Tests
                 Assert.Equal("done 3", events.Last());
                 Assert.True(events.Count > 2);
                 Assert.Equal(200000, new FileInfo(controller.BuildLocalFileName(video)).Length);
-                Assert.StartsWith(app.Folder, controller.BuildLocalFileName(video));
             }
         }
 

@@ -31,37 +31,51 @@ namespace ApiModel.Tests
                     SetBass("6", 50, monday),
                 });
                 app.Module<ScheduleModule>().Objects.Add(new Schedule { Id = "7", Deleted = true, Enabled = true, Time = monday, Weekdays = new HashSet<int>(), action = "StopPlay" });
-                app.Module<ScheduleModule>().Enabled = true;
+                var checker = new ScheduleChecker(app.Ctx);
 
-                await new ScheduleChecker(app.Ctx).Run(monday.AddSeconds(30));
+                await checker.Run(monday.AddSeconds(30));
+                Assert.Empty(app.Player.Calls);
+
+                app.Module<ScheduleModule>().Enabled = true;
+                await checker.Run(monday.AddSeconds(30));
 
                 Assert.Equal(new[] { "SetBassLevel 10", "SetBassLevel 50" }, app.Player.Calls);
                 Assert.Contains(app.LogRecords(), l => l.Tag == Logs.TAG_ERROR && l.Where == "Schedules");
             }
         }
 
+        // The checkers' own minute timers fire on the whole minute: tests that go by the clock keep away from it.
+        static void AwayFromTheMinuteEnd()
+        {
+            while (DateTime.Now.Second >= 55)
+                Thread.Sleep(100);
+        }
+
         [Fact]
-        public void DayPlanCheckerStartsThePlannedChannelAndPausesAtItsEnd()
+        public void DayPlanCheckerStartsThePlannedChannelPlansAgainWhenSavedAndPausesAtItsEnd()
         {
             using (var app = new TestApp())
             {
+                AwayFromTheMinuteEnd();
                 app.AddChannel("1", new Dictionary<string, int> { ["rock"] = 1 });
                 app.Module<MixModule>().Objects.Add(new MixChannel { Id = "m1", Quota = new Dictionary<string, int> { ["1"] = 1 } });
                 var plans = app.Module<DayPlansModule>();
                 plans.Enabled = true;
                 int today = ((int)DateTime.Now.DayOfWeek + 6) % 7;
                 DateTime now = DateTime.Now;
-                var plan = new DayPlanSchedule { Id = "1", DayOfWeek = today, StartTime = now.AddMinutes(-1).ToString("HH:mm"), EndTime = now.AddMinutes(2).ToString("HH:mm"), ChannelId = "m1" };
+                var plan = new DayPlanSchedule { Id = "1", DayOfWeek = today, StartTime = "00:00", EndTime = "24:00", ChannelId = "m1" };
                 plans.Objects.Add(plan);
 
                 app.Player.DayPlanChecker.Tick();
+                app.Player.DayPlanChecker.Tick();
+                app.Registry.SaveModule(plans);
                 plan.EndTime = now.ToString("HH:mm");
                 app.Player.DayPlanChecker.Tick();
-                plan.EndTime = now.AddMinutes(2).ToString("HH:mm");
+                plan.EndTime = "24:00";
                 plan.ChannelId = "1";
                 app.Player.DayPlanChecker.Tick();
 
-                Assert.Equal(new[] { "StartPlay m1", "PausePlay", "StartPlay 1" }, app.Player.Calls);
+                Assert.Equal(new[] { "StartPlay m1", "StartPlay m1", "PausePlay", "StartPlay 1" }, app.Player.Calls);
             }
         }
 
@@ -92,24 +106,37 @@ namespace ApiModel.Tests
             using (var api = new FakeApi((req, body, resp) => FakeApi.Send(resp, "rol")))
             using (var app = new TestApp())
             {
+                AwayFromTheMinuteEnd();
                 var adverts = app.Module<AdvertModule>();
                 adverts.Enabled = true;
-                app.AddTrack(1);
+                var track = app.AddTrack(1);
                 adverts.AvailableRols = new List<AdvertRol>
                 {
-                    new AdvertRol { Id = 1, LocalFileName = app.Db.GetAsync<Track>(1).Result.LocalFileName },
+                    new AdvertRol { Id = 1, LocalFileName = track.LocalFileName },
                     new AdvertRol { Id = 2, Url = api.BaseUrl + "files/jingle.mp3" },
+                    new AdvertRol { Id = 3, LocalFileName = "rol3.mp3" },
                 };
                 adverts.Objects.Add(DueAdvert("10", false, 1, 2));
                 var notDue = DueAdvert("11", false, 3);
                 notDue.TimeStart = notDue.TimeStart.AddMinutes(1);
-                adverts.Objects.Add(notDue);
+                var otherDay = DueAdvert("12", false, 3);
+                otherDay.Weekdays.Add((int)DateTime.Now.DayOfWeek); // weekdays count from Monday = 0: this is tomorrow
+                var ended = DueAdvert("13", false, 3);
+                ended.DateStart = DateTime.Now.AddDays(-3);
+                ended.DateEnd = DateTime.Now.AddDays(-1);
+                var notStarted = DueAdvert("14", false, 3);
+                notStarted.DateStart = DateTime.Now.AddDays(1);
+                adverts.Objects.AddRange(new[] { notDue, otherDay, ended, notStarted });
 
                 AdvertTick(app, 1);
 
                 Assert.Equal("PlayRols 1.mp3,jingle.mp3", app.Player.Calls[0]);
                 Assert.Equal("/files/jingle.mp3", api.Requests.Single().Request.Url.AbsolutePath);
                 Assert.NotNull(app.NewRegistry().Module<AdvertModule>().AvailableRols[1].LocalFileName);
+
+                // Every file is at hand now, so a tick plays at once: a disabled module plays nothing.
+                adverts.Enabled = false;
+                AdvertTick(app, 1);
             }
         }
 
@@ -118,6 +145,7 @@ namespace ApiModel.Tests
         {
             using (var app = new TestApp())
             {
+                AwayFromTheMinuteEnd();
                 var adverts = app.Module<AdvertModule>();
                 adverts.Enabled = true;
                 adverts.AvailableRols = new[] { 1, 2, 3 }.Select(id => new AdvertRol { Id = id, LocalFileName = $"rol{id}.mp3" }).ToList();

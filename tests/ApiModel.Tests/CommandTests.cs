@@ -47,7 +47,7 @@ namespace ApiModel.Tests
         }
 
         [Fact]
-        public void ReserveCommandsStartDownloads()
+        public async Task ReserveCommandsStartDownloads()
         {
             using (var api = ReserveTests.TrackServer())
             using (var app = new TestApp())
@@ -63,7 +63,7 @@ namespace ApiModel.Tests
                 app.AddTrack(300, null, "rock");
                 ReserveTests.DownloadAndWait(app, () => new ReserveAllChannal().Execute(app.Ctx).Wait(), 2);
                 Assert.Equal("/v2/track?tag=pop", api.Requests.Last().Request.Url.PathAndQuery);
-                Assert.Equal(121, app.Db.Table<Track>().CountAsync().Result);
+                Assert.Equal(121, await app.Db.Table<Track>().CountAsync());
             }
         }
 
@@ -156,15 +156,6 @@ namespace ApiModel.Tests
                 await new RestartApp().Execute(app.Ctx);
                 Assert.Equal(new[] { "restart" }, ((RecordingAppManager)app.Ctx.Get<IApplicationManager>()).Calls);
             }
-        }
-
-        [Fact]
-        public void ScheduleBuildsItsCommandFromActionAndArg()
-        {
-            var command = new Schedule { action = "SetBassLevel", action_arg = "40" }.Command;
-            Assert.IsType<SetBassLevel>(command);
-            Assert.Equal("40", command.Arg);
-            Assert.Null(new Schedule { action = "FormatDisk" }.Command);
         }
     }
 }

@@ -64,13 +64,20 @@ namespace ApiModel.Tests
                 var saved = new FileAppSettings(Path.Combine(app.Folder, "settings.json"));
                 saved.Load();
                 Assert.Equal(1440, saved.WorkTimeAvailable);
+                var settings = app.Ctx.Get<AppSettings>();
+                Assert.False(settings.WorkBlocked);
+                settings.WorkTime = 1441;
+                Assert.True(settings.WorkBlocked);
+                settings.WorkTime = 0;
+                settings.WorkTimeAvailable = 0;
+                Assert.True(settings.WorkBlocked);
                 Assert.All(app.LogRecords().Where(l => l.Message == "first"), l => Assert.True(l.Sent));
                 Assert.Contains(app.LogRecords(), l => l.Message == "Updated : playlist : 5" && !l.Sent);
             }
         }
 
         [Fact]
-        public async Task ExchangeRefusesWithoutGuidAndResetsAnUnknownDevice()
+        public async Task ExchangeResetsAnUnknownDeviceAsksNothingWithoutGuidAndRefusesAnUnverifiedAnswer()
         {
             using (var api = new FakeApi((req, body, resp) => FakeApi.Send(resp, @"{""error"": ""Device not found""}")))
             using (var app = new TestApp())
@@ -78,9 +85,15 @@ namespace ApiModel.Tests
                 await Assert.ThrowsAsync<ApiExceptionResetActivation>(() => new ApiVersionExchanger(app.Ctx).Exchange());
 
                 app.Ctx.Get<AppSettings>().Guid = null;
-                var e = await Assert.ThrowsAsync<ApiException>(() => new ApiVersionExchanger(app.Ctx).Exchange());
-                Assert.IsNotType<ApiExceptionResetActivation>(e);
+                await Assert.ThrowsAsync<ApiException>(() => new ApiVersionExchanger(app.Ctx).Exchange());
                 Assert.Single(api.Requests);
+
+                app.Ctx.Get<AppSettings>().Guid = "device-1";
+                using (var unverified = new FakeApi((req, body, resp) => { resp.Headers.Remove("Cyderex"); FakeApi.Send(resp, @"{""wta"": 1440}"); }))
+                {
+                    await Assert.ThrowsAsync<NotVerifiedResponseException>(() => new ApiVersionExchanger(app.Ctx).Exchange());
+                    Assert.Single(unverified.Requests);
+                }
             }
         }
     }

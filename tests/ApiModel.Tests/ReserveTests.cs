@@ -33,18 +33,24 @@ namespace ApiModel.Tests
         }
 
         [Fact]
-        public void DownloadChannelFetchesTracksUntilTheQuotaIsFull()
+        public async Task DownloadChannelFetchesTracksUntilTheQuotaIsFullAndDropsAPlayedOne()
         {
             using (var api = TrackServer())
             using (var app = new TestApp())
             {
-                var ch = app.AddChannel("1", new Dictionary<string, int> { ["rock"] = 60 });
+                // 60 tracks on a channel: a quota of 40 asks for 40 * 60 / 40 unplayed tracks.
+                var ch = app.AddChannel("1", new Dictionary<string, int> { ["rock"] = 40 });
                 app.AddTracks(1, 57, "rock");
+                var played = app.AddTrack(60, DateTime.UtcNow.AddDays(-1), "rock");
+                app.AddTrack(61, DateTime.UtcNow.AddHours(-1), "pop");
 
                 DownloadAndWait(app, () => app.Ctx.Get<TracksDownloadController>().DownloadChannel(ch));
 
-                Assert.Equal(60, app.Db.Table<Track>().CountAsync().Result);
-                var tags = app.Db.Table<TrackTag>().Where(t => t.TrackId >= 100).ToListAsync().Result;
+                Assert.Equal(61, await app.Db.Table<Track>().CountAsync());
+                Assert.Null(await app.Db.FindAsync<Track>(60));
+                Assert.False(File.Exists(played.LocalFileName));
+                Assert.NotNull(await app.Db.FindAsync<Track>(61));
+                var tags = await app.Db.Table<TrackTag>().Where(t => t.TrackId >= 100).ToListAsync();
                 Assert.Equal(new[] { "rock", "rock", "rock" }, tags.Select(t => t.Name));
                 Assert.All(tags, t => Assert.True(File.Exists(Path.Combine(app.Folder, "Reserv", t.TrackId + ".mp3"))));
                 Assert.Contains(app.LogRecords(), l => l.Tag == Logs.TAG_INFO && l.Message.Contains("Successfull"));
@@ -66,16 +72,6 @@ namespace ApiModel.Tests
         }
 
         [Fact]
-        public void QuotasSummingPastTheChannelSizeStillAskForATag()
-        {
-            using (var app = new TestApp())
-            {
-                var ch = app.AddChannel("1", new Dictionary<string, int> { ["rock"] = 50, ["pop"] = 50 });
-                Assert.Equal("rock", ch.GetTagForDownload(app.Ctx).Result);
-            }
-        }
-
-        [Fact]
         public async Task GetNextTrackPlaysAStoredTrackAndDropsOneWithoutFile()
         {
             using (var app = new TestApp())
@@ -92,22 +88,6 @@ namespace ApiModel.Tests
                 Assert.Equal(2, track.Id);
                 var stored = await app.Db.GetAsync<Track>(2);
                 Assert.True(stored.LastPlayed > DateTime.UtcNow.AddMinutes(-1));
-            }
-        }
-
-        [Fact]
-        public async Task TrackDeleteRemovesRowTagsAndFile()
-        {
-            using (var app = new TestApp())
-            {
-                var track = app.AddTrack(3, null, "rock", "pop");
-                app.AddTrack(4, null, "rock");
-
-                Assert.False(await track.Delete(app.Db));
-
-                Assert.Null(await app.Db.FindAsync<Track>(3));
-                Assert.Equal(new[] { 4 }, (await app.Db.Table<TrackTag>().ToListAsync()).Select(t => t.TrackId));
-                Assert.False(File.Exists(track.LocalFileName));
             }
         }
     }

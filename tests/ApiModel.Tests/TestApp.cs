@@ -159,6 +159,7 @@ namespace ApiModel.Tests
             // The checkers' minute timers outlive the test: leave them nothing to do.
             Module<AdvertModule>().Enabled = false;
             Module<DayPlansModule>().Enabled = false;
+            Module<ScheduleModule>().Enabled = false;
             Db.CloseAsync().Wait();
             Directory.Delete(Folder, true);
         }
