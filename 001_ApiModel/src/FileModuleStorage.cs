@@ -25,4 +25,17 @@ namespace ApiModel
             File.WriteAllText(path, JsonConvert.SerializeObject(module));
         }
     }
+
+    public static class FileModuleStorage
+    {
+        /* Хранилища всех модулей API : по JSON файлу на модуль в папке folder */
+        public static ApiModuleStorageController InFolder(string folder)
+        {
+            var storage = new ApiModuleStorageController();
+            void Add<T>() where T : ApiModule => storage.registerStorage<T>(new FileModuleStorage<T>(Path.Combine(folder, typeof(T).Name + ".json")));
+            Add<ConfigModule>(); Add<PlaylistModule>(); Add<MixModule>(); Add<AdvertModule>();
+            Add<DayPlansModule>(); Add<ScheduleModule>(); Add<MessagesModule>(); Add<CategoriesModule>();
+            return storage;
+        }
+    }
 }

@@ -55,16 +55,7 @@ namespace VelraVel
             DispatcherUnhandledException += (s, a) => logs.Exception(a.Exception.ToString());
             AppDomain.CurrentDomain.UnhandledException += (s, a) => logs.Exception(a.ExceptionObject.ToString());
 
-            var storage = new ApiModuleStorageController();
-            storage.registerStorage<ConfigModule>(new FileModuleStorage<ConfigModule>(Path.Combine(ctx.AppFolder, "ConfigModule.json")));
-            storage.registerStorage<PlaylistModule>(new FileModuleStorage<PlaylistModule>(Path.Combine(ctx.AppFolder, "PlaylistModule.json")));
-            storage.registerStorage<MixModule>(new FileModuleStorage<MixModule>(Path.Combine(ctx.AppFolder, "MixModule.json")));
-            storage.registerStorage<AdvertModule>(new FileModuleStorage<AdvertModule>(Path.Combine(ctx.AppFolder, "AdvertModule.json")));
-            storage.registerStorage<DayPlansModule>(new FileModuleStorage<DayPlansModule>(Path.Combine(ctx.AppFolder, "DayPlansModule.json")));
-            storage.registerStorage<ScheduleModule>(new FileModuleStorage<ScheduleModule>(Path.Combine(ctx.AppFolder, "ScheduleModule.json")));
-            storage.registerStorage<MessagesModule>(new FileModuleStorage<MessagesModule>(Path.Combine(ctx.AppFolder, "MessagesModule.json")));
-            storage.registerStorage<CategoriesModule>(new FileModuleStorage<CategoriesModule>(Path.Combine(ctx.AppFolder, "CategoriesModule.json")));
-            ctx.Register<ApiModulesRegistry>(new ApiModulesRegistry(storage));
+            ctx.Register<ApiModulesRegistry>(new ApiModulesRegistry(FileModuleStorage.InFolder(ctx.AppFolder)));
 
             ctx.Register<DownloadbleObjectManager>(new ApiDownloadbleObjectManager(ctx));
             ctx.Register<TracksDownloadController>(new TracksDownloadController(ctx, Path.Combine(ctx.AppFolder, "Reserv")));

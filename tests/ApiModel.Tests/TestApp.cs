@@ -112,11 +112,7 @@ namespace ApiModel.Tests
 
         public ApiModulesRegistry NewRegistry()
         {
-            var storage = new ApiModuleStorageController();
-            void Add<T>() where T : ApiModule => storage.registerStorage<T>(new FileModuleStorage<T>(Path.Combine(Folder, typeof(T).Name + ".json")));
-            Add<ConfigModule>(); Add<PlaylistModule>(); Add<MixModule>(); Add<AdvertModule>();
-            Add<DayPlansModule>(); Add<ScheduleModule>(); Add<MessagesModule>(); Add<CategoriesModule>();
-            return new ApiModulesRegistry(storage);
+            return new ApiModulesRegistry(FileModuleStorage.InFolder(Folder));
         }
 
         public Database Db => Ctx.Get<Database>();
