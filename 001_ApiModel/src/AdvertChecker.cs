@@ -28,6 +28,8 @@ namespace ApiModel {
             for (DateTime td = a.TimeStart; td <= a.TimeEnd; td = td.AddMinutes(a.Interval)) {
                 if (td.Hour == dt.Hour && td.Minute == dt.Minute)
                     return true;
+                if (a.Interval <= 0)
+                    break;
             }
             return false;
         }
@@ -46,7 +48,7 @@ namespace ApiModel {
                 .Where(a => checkAdvertTime(a)).ToList();
             List<int> rols = new List<int>();
             foreach (Advert a in adverts) {
-                if (a.Rotation) {
+                if (a.Rotation && a.AdvertRolIds.Count > 0) {
                     int advertId = int.Parse(a.Id);
                     // выбираем  историю по конкретному баннеру только из тех, что доступны в ротации
                     List<AdvertRolHistory> history = await context.Get<Database>().Table<AdvertRolHistory>()

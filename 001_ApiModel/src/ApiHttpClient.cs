@@ -86,7 +86,11 @@ namespace ApiModel
                 }
                 catch
                 {
-                    if (fileStream != null) fileStream.Close();
+                    if (fileStream != null)
+                    {
+                        fileStream.Close();
+                        File.Delete(pathname);
+                    }
                     throw;
                 };
             }
@@ -121,7 +125,11 @@ namespace ApiModel
             }
             catch
             {
-                if (fileStream != null) fileStream.Close();
+                if (fileStream != null)
+                {
+                    fileStream.Close();
+                    File.Delete(filename); // a partly written file would pass for a downloaded one
+                }
                 throw;
             }
 
@@ -147,9 +155,9 @@ namespace ApiModel
             };
             req.Headers.Add(AUTH_HEADER, AuthUid);
 
-            var httpClient = new HttpClient(new WebRequestHandler { ReadWriteTimeout = Timeout });
+            using var httpClient = new HttpClient(new WebRequestHandler { ReadWriteTimeout = Timeout });
 
-            HttpResponseMessage response = await httpClient.SendAsync(req);
+            using HttpResponseMessage response = await httpClient.SendAsync(req);
 
             response.EnsureSuccessStatusCode();
 

@@ -57,7 +57,13 @@ namespace ApiModel
 
         public override int GetHashCode()
         {
-            return VersionParts.GetHashCode();
+            // equal versions ("1.2" and "1.2.0") hash alike: trailing zero parts are left out
+            int count = VersionParts.Length, hash = 0;
+            while (count > 1 && int.Parse(VersionParts[count - 1]) == 0)
+                count--;
+            for (int x = 0; x < count; x++)
+                hash = hash * 31 + int.Parse(VersionParts[x]);
+            return hash;
         }
 
         public static int Compare(AppVersion left, AppVersion right)

@@ -18,10 +18,11 @@ namespace ApiModel {
         public bool IsVersionGreaterThan(string curVersion) {
             string[] cv = curVersion.Split('.');
             string[] nv = Version.Split('.');
-            for (int i = 0; i < cv.Length; i++) {
-                if (int.Parse(nv[i]) > int.Parse(cv[i]))
+            for (int i = 0; i < Math.Max(cv.Length, nv.Length); i++) {
+                int n = i < nv.Length ? int.Parse(nv[i]) : 0, c = i < cv.Length ? int.Parse(cv[i]) : 0;
+                if (n > c)
                     return true;
-                if (int.Parse(nv[i]) < int.Parse(cv[i]))
+                if (n < c)
                     return false;
             }
             return false;

@@ -37,7 +37,7 @@ namespace ApiModel
             if (!dplm.Enabled) return null;
             int wd = (int)DateTime.Now.DayOfWeek-1;
             if (wd < 0) wd = 6;
-            return dplm.Objects.Where(d => d.DayOfWeek == wd).Where(d => dt >= d.StartTime.parseHHMM() && dt < d.EndTime.parseHHMM()).SingleOrDefault();
+            return dplm.Objects.Where(d => d.DayOfWeek == wd).Where(d => dt >= d.StartTime.parseHHMM() && dt < d.EndTime.parseHHMM()).FirstOrDefault();
 
         }
 

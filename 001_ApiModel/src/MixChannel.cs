@@ -41,6 +41,14 @@ namespace ApiModel
                 mixhist.QuotaChannelId = selChId;
                 mixhist.Count = 1;
             }
+            var playlist = ctx.Get<ApiModulesRegistry>().Module<PlaylistModule>().Objects;
+            if (!playlist.Any(ch => ch.Id == selChId) && playlist.Any(ch => Quota.ContainsKey(ch.Id)))
+            {
+                // a channel gone from the playlist: its turn ends at once and the next one plays
+                mixhist.Count = Quota[selChId];
+                await ctx.Get<Database>().InsertOrReplaceAsync(mixhist);
+                return await GetNextTrack(ctx);
+            }
             await ctx.Get<Database>().InsertOrReplaceAsync(mixhist);
             return await ctx.Get<ApiModulesRegistry>().Module<PlaylistModule>().Objects.Where(ch => ch.Id == selChId).FirstOrDefault().GetNextTrack(ctx);
         }

@@ -33,7 +33,7 @@ namespace ApiModel
 				tran.Delete (track, recursive : true);
 				File.Delete (track.LocalFileName);
 			});		
-			return File.Exists (track.LocalFileName);		
+			return !File.Exists (track.LocalFileName);		
 		}
 	}
 }

@@ -76,13 +76,19 @@ namespace ApiModel.Tests
                 app.Player.DayPlanChecker.Tick();
 
                 Assert.Equal(new[] { "StartPlay m1", "StartPlay m1", "PausePlay", "StartPlay 1" }, app.Player.Calls);
+
+                // Overlapping entries of one day: the first listed plays on.
+                plans.Objects.Add(new DayPlanSchedule { Id = "2", DayOfWeek = today, StartTime = "00:00", EndTime = "24:00", ChannelId = "m1" });
+                app.Player.DayPlanChecker.Tick();
+                Assert.Equal(4, app.Player.Calls.Count);
             }
         }
 
         // Runs the advert checker's minute tick and waits for what it hands the player.
         static void AdvertTick(TestApp app, int calls)
         {
-            typeof(AdvertChecker).GetMethod("Tick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(app.Player.AdvertChecker, new object[] { null });
+            var tick = typeof(AdvertChecker).GetMethod("Tick", BindingFlags.NonPublic | BindingFlags.Instance);
+            Assert.True(Task.Run(() => tick.Invoke(app.Player.AdvertChecker, new object[] { null })).Wait(10000));
             for (int i = 0; i < 200 && app.Player.Calls.Count < calls; i++)
                 Thread.Sleep(50);
             Assert.Equal(calls, app.Player.Calls.Count);
@@ -126,7 +132,9 @@ namespace ApiModel.Tests
                 ended.DateEnd = DateTime.Now.AddDays(-1);
                 var notStarted = DueAdvert("14", false, 3);
                 notStarted.DateStart = DateTime.Now.AddDays(1);
-                adverts.Objects.AddRange(new[] { notDue, otherDay, ended, notStarted });
+                var noInterval = DueAdvert("15", false, 3);
+                noInterval.Interval = 0; // plays at its start only
+                adverts.Objects.AddRange(new[] { notDue, otherDay, ended, notStarted, noInterval });
 
                 AdvertTick(app, 1);
 
@@ -150,6 +158,7 @@ namespace ApiModel.Tests
                 adverts.Enabled = true;
                 adverts.AvailableRols = new[] { 1, 2, 3 }.Select(id => new AdvertRol { Id = id, LocalFileName = $"rol{id}.mp3" }).ToList();
                 adverts.Objects.Add(DueAdvert("10", true, 1, 2, 3));
+                adverts.Objects.Add(DueAdvert("11", true));
                 await app.Db.InsertAllAsync(new[]
                 {
                     new AdvertRolHistory { AdvertId = 10, AdvertRolId = 1, LastPlayed = DateTime.Now.AddDays(-2) },

@@ -83,7 +83,30 @@ namespace ApiModel.Tests
                 Assert.Equal(new[] { 3 }, (await app.Db.Table<Track>().ToListAsync()).Select(t => t.Id));
                 Assert.Equal(new[] { "pop" }, (await app.Db.Table<TrackTag>().ToListAsync()).Select(t => t.Name));
                 Assert.False(File.Exists(rock.LocalFileName));
+
+                // A file that can't be deleted stays, and the removal still ends.
+                var locked = app.AddTrack(4, null, "rock");
+                Chattr("+i", locked.LocalFileName);
+                try
+                {
+                    var removal = new RemoveReserve { Arg = "1" }.Execute(app.Ctx);
+                    Assert.Same(removal, await Task.WhenAny(removal, Task.Delay(10000)));
+                    Assert.Equal(new[] { 3, 4 }, (await app.Db.Table<Track>().ToListAsync()).Select(t => t.Id));
+                    Assert.Contains(app.LogRecords(), l => l.Tag == Logs.TAG_ERROR && l.Where == "RemoveReserve");
+                }
+                finally
+                {
+                    Chattr("-i", locked.LocalFileName);
+                }
             }
+        }
+
+        // Locks a file against deletion, root or not.
+        static void Chattr(string flag, string file)
+        {
+            var p = System.Diagnostics.Process.Start("chattr", $"{flag} \"{file}\"");
+            p.WaitForExit();
+            Assert.Equal(0, p.ExitCode);
         }
 
         [Fact]

@@ -12,10 +12,13 @@ namespace ApiModel.Tests
             Assert.True(new AppVersion("1.0.1.107") > new AppVersion("1.0.1.99"));
             Assert.True(new AppVersion("1.0.9") < new AppVersion("1.0.10"));
             Assert.True(new AppVersion("1.2") == new AppVersion("1.2.0"));
+            Assert.Single(new HashSet<AppVersion> { new AppVersion("1.2"), new AppVersion("1.2.0") });
             Assert.True(new AppVersion("2.0") > null);
             Assert.True(new ApplicationUpdate { Version = "1.0.10" }.IsVersionGreaterThan("1.0.9"));
             Assert.False(new ApplicationUpdate { Version = "1.0.9" }.IsVersionGreaterThan("1.0.9"));
             Assert.False(new ApplicationUpdate { Version = "0.9.9" }.IsVersionGreaterThan("1.0.0"));
+            Assert.True(new ApplicationUpdate { Version = "1.0.9.1" }.IsVersionGreaterThan("1.0.9"));
+            Assert.False(new ApplicationUpdate { Version = "1.0" }.IsVersionGreaterThan("1.0.0"));
         }
 
         [Fact]
@@ -25,12 +28,12 @@ namespace ApiModel.Tests
             {
                 app.AddChannel("1", new Dictionary<string, int> { ["rock"] = 60 });
                 app.AddChannel("2", new Dictionary<string, int> { ["pop"] = 60 });
-                var mix = new MixChannel { Id = "m1", Quota = new Dictionary<string, int> { ["1"] = 2, ["2"] = 1 } };
+                var mix = new MixChannel { Id = "m1", Quota = new Dictionary<string, int> { ["1"] = 2, ["gone"] = 1, ["2"] = 1 } };
                 app.AddTrack(1, null, "rock");
                 app.AddTrack(2, null, "pop");
 
                 var order = new List<int>();
-                for (int i = 0; i < 4; i++)
+                for (int i = 0; i < 4; i++) // "gone" is no channel of the playlist: its turn is skipped
                     order.Add((await mix.GetNextTrack(app.Ctx)).Id);
                 Assert.Equal(new[] { 1, 1, 2, 1 }, order);
 

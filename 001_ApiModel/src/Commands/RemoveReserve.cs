@@ -40,11 +40,14 @@ namespace ApiModel.Commands
                     throw new Exception(string.Format("Не найден канал {0}", Arg));
                 }
 
+                var failed = new System.Collections.Generic.HashSet<int>();
                 while(true)
                 {
                     try
                     {
                         Track t = await ch.GetNextTrack(context);
+                        if (failed.Contains(t.Id))
+                            break; // only tracks that could not be deleted are left to pick
 
                         try
                         {
@@ -54,6 +57,7 @@ namespace ApiModel.Commands
                         catch (Exception ex)
                         {
                             context.Get<Logs>().Error(GetType().Name, string.Format("Не удалось удалить трек : {0} : {1}", t.LocalFileName, ex.Message));
+                            failed.Add(t.Id);
                         }
                     }
                     catch
