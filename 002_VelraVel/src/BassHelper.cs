@@ -99,6 +99,8 @@ namespace VelraVel
             Bass.BASS_SetConfig(BASSConfig.BASS_CONFIG_NET_READTIMEOUT, cfg.TimeoutRead);
             Bass.BASS_SetConfig(BASSConfig.BASS_CONFIG_NET_BUFFER, 5000);
 
+            if (_myUserAgentPtr != IntPtr.Zero)
+                Marshal.FreeHGlobal(_myUserAgentPtr); // the string of an earlier Init; the new one is set below
             _myUserAgentPtr = Marshal.StringToHGlobalAnsi(cfg.UserAgent + " Cyderex PC");
             Bass.BASS_SetConfigPtr(BASSConfig.BASS_CONFIG_NET_AGENT, _myUserAgentPtr);
 

@@ -39,7 +39,7 @@ namespace VelraVel
         // Хелпер для Bass
         private BassHelper BassH { get; set; }
         // Стек с ролами для проигрывания
-        private Stack<IRol> rolsStack = new Stack<IRol>();
+        private ConcurrentStack<IRol> rolsStack = new ConcurrentStack<IRol>();
         // Описание синхронизаций для которых вызывается SyncStopPlay
         private Dictionary<int, List<int>> syncMap = new Dictionary<int, List<int>>();
         // Танский источник для функции отмены
@@ -117,7 +117,7 @@ namespace VelraVel
             if (State is PlayerState.PlayingAdvert) // если качаем/играем рол
                 // то просто добавляем к общему стэку
             {
-                foreach (var rol in rols)
+                foreach (var rol in Enumerable.Reverse(rols))
                 {
                     rolsStack.Push(rol);
                 }
@@ -126,7 +126,7 @@ namespace VelraVel
             
             if(State is PlayerState.PlayingOnline || State is PlayerState.PlayingReserv)
             {
-                foreach (var rol in rols)
+                foreach (var rol in Enumerable.Reverse(rols))
                 {
                     rolsStack.Push(rol);
                 }
@@ -189,7 +189,7 @@ namespace VelraVel
             if (State is PlayerState.PlayingAdvert)
             {
                 rolsStack.Clear();
-                advertStream.Dispose();
+                advertStream?.Dispose();
             }
 #pragma warning disable 4014
             await Task.Run(async () =>
@@ -243,6 +243,7 @@ namespace VelraVel
                         State = new PlayerState.Buffering() { Channel = ch };
 
                         Context.Get<TracksDownloadController>().DownloadChannel(ch);
+                        Context.Get<TracksDownloadController>().onTrackDownloaded -= WaitForTrackDownload; // subscribed once, however often it fails
                         Context.Get<TracksDownloadController>().onTrackDownloaded += WaitForTrackDownload;
 
                         NotifyOnError(new ExceptionNoReserv());
@@ -257,6 +258,7 @@ namespace VelraVel
                     {
                         NotifyOnError(e);
                         logs.Error(LOG_WHERE, e);
+                        stream.Dispose();
                         return;
                     }
 
@@ -358,10 +360,10 @@ namespace VelraVel
             Context.Get<AppSettings>().LastChannelId = State.Channel.Id;                   
             Context.Get<AppSettings>().Save();
 
-            if (State is PlayerState.PlayingAdvert)
+            if (PrevState is PlayerState.PlayingAdvert) // State is already the new stream's
             {
                 rolsStack.Clear();
-                advertStream.Dispose();
+                advertStream?.Dispose();
             }
 
             stream.SetVolume(MaxVolume * 0.5f);
@@ -399,13 +401,11 @@ namespace VelraVel
         // Проигрывание рольных песен
         private void playRol()
         {
-            if (rolsStack.Count == 0)
+            if (!rolsStack.TryPop(out IRol rol))
             {
                 resumeAfterRols();
                 return;
             }
-
-            var rol = rolsStack.Pop();
 
             if(!File.Exists(rol.LocalFileName))
             {

@@ -29,6 +29,7 @@ namespace VelraVel
                 {
                     if (!self.TryTake(out item))
                     {
+                        tempCollection.ForEach(self.Add); // not found: all that was taken goes back, in its order
                         return false;
                     }
 
@@ -39,8 +40,10 @@ namespace VelraVel
                 }
                 while (!item.Equals(itemToRemove));
 
-                // if we reach here, we have already found and removed the item, so we just need to push the items back onto the queue
-                Parallel.ForEach(tempCollection, t => self.Add(t));
+                // if we reach here, we have already found and removed the item, so we take the items after it too and push all back onto the queue in their order
+                while (self.TryTake(out item))
+                    tempCollection.Add(item);
+                tempCollection.ForEach(self.Add);
             }
             return true;
         }

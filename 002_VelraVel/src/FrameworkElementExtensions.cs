@@ -16,8 +16,10 @@ namespace VelraVel
 
             timer.Interval = duration;
 
-            MouseButtonEventHandler touchUpHandler = delegate
+            MouseButtonEventHandler touchUpHandler = null;
+            touchUpHandler = delegate
             {
+                element.PreviewMouseLeftButtonUp -= touchUpHandler;
                 timer.Stop();
 
                 if (!task.Task.IsCompleted)
