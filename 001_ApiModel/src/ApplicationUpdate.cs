@@ -16,16 +16,7 @@ namespace ApiModel {
         public string LocalFileName { get; set; }
 
         public bool IsVersionGreaterThan(string curVersion) {
-            string[] cv = curVersion.Split('.');
-            string[] nv = Version.Split('.');
-            for (int i = 0; i < Math.Max(cv.Length, nv.Length); i++) {
-                int n = i < nv.Length ? int.Parse(nv[i]) : 0, c = i < cv.Length ? int.Parse(cv[i]) : 0;
-                if (n > c)
-                    return true;
-                if (n < c)
-                    return false;
-            }
-            return false;
+            return new AppVersion(Version) > new AppVersion(curVersion);
         }
     }
 }
