@@ -65,7 +65,7 @@ namespace ApiModel {
                         //берем первый с самой старой датой проигрывания
                         rolToAdd = history.First().AdvertRolId;
                     }
-                    AdvertRolHistory newItem = new AdvertRolHistory { AdvertId = int.Parse(a.Id), AdvertRolId = rolToAdd, LastPlayed = DateTime.Now };
+                    AdvertRolHistory newItem = new AdvertRolHistory { AdvertId = advertId, AdvertRolId = rolToAdd, LastPlayed = DateTime.Now };
                     await context.Get<Database>().InsertOrReplaceAsync(newItem);
                     rols.Add(rolToAdd);
                 }

@@ -138,9 +138,7 @@ namespace ApiModel
 
         public async Task<string> postAsync(string data)
         {
-            var response = await postAsync(Url, data);
-
-            return response;
+            return await postAsync(Url, data);
         }
 
         public async Task<string> postAsync(string url, string data)

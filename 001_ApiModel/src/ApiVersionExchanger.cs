@@ -65,14 +65,14 @@ namespace ApiModel
             {
                 if (response.Property(module.ApiResponseName) != null)
                 {
-                    JObject file = (JObject) response.Property (module.ApiResponseName).Select (p => p).FirstOrDefault ();
+                    JObject file = (JObject) response.Property (module.ApiResponseName).FirstOrDefault ();
                     if (file != null) {
 
                         ApiModule downloadedModule = (ApiModule)file.ToObject (module.GetType ());
 
                         //сохраняем локально
                         context.Get<ApiModulesRegistry> ().SaveModule (downloadedModule);
-                        logs.AddLog ("info", "Api", String.Format("Updated : {0} : {1}", downloadedModule.ApiResponseName, downloadedModule.Version));
+                        logs.AddLog (Logs.TAG_INFO, "Api", String.Format("Updated : {0} : {1}", downloadedModule.ApiResponseName, downloadedModule.Version));
                     }
                 }
             }

@@ -45,9 +45,7 @@ namespace ApiModel
         /// <param name="id"></param>
         public async Task<Track> DownloadTrackById(int id)
         {
-            var track = await apiTrackDownloader.DownloadById(id);
-
-            return track;
+            return await apiTrackDownloader.DownloadById(id);
         }
 
         private async Task DownloadChannelImpl(Channel ch)

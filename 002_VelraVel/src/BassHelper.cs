@@ -50,7 +50,7 @@ namespace VelraVel
         public int Volume 
         {
             get { return (int)(_volume * 100); }
-            set { _volume = (float)(value)/100f; Bass.BASS_ChannelSlideAttribute(Mixer, BASSAttribute.BASS_ATTRIB_VOL, _volume, 500); }
+            set { _volume = value / 100f; Bass.BASS_ChannelSlideAttribute(Mixer, BASSAttribute.BASS_ATTRIB_VOL, _volume, 500); }
         }
 
         public BassHelper(ApplicationContext ctx)

@@ -376,7 +376,7 @@ namespace VelraVel
                 activeStreams.Remove(st);
             }
 
-            SetBassLevel((Application.Current as App).Context.Get<AppSettings>().BassLevel);
+            SetBassLevel(Context.Get<AppSettings>().BassLevel);
             if(reservDownloadTimer != null && !reservDownloadTimer.IsCancelled)
                 reservDownloadTimer.Dispose();
 

@@ -278,13 +278,13 @@ namespace VelraVel
             {
                 // Both portal commands read DeviceId when they run, not when the view model is
                 // built, so a device id changed by a later config update is used.
-                string deviceId = (Application.Current as App).Context.Get<ApiModulesRegistry>().Module<ConfigModule>().DeviceId;
+                string deviceId = context.Get<ApiModulesRegistry>().Module<ConfigModule>().DeviceId;
                 OpenUrl(string.Format("http://lk.cyderex.example/#view=devices&dev={0}&tab=adv", deviceId));
             });
 
             OpenProfileCommand = new RelayCommand((o) =>
             {
-                string deviceId = (Application.Current as App).Context.Get<ApiModulesRegistry>().Module<ConfigModule>().DeviceId;
+                string deviceId = context.Get<ApiModulesRegistry>().Module<ConfigModule>().DeviceId;
                 OpenUrl(string.Format("http://lk.cyderex.example/#view=devices&dev={0}&tab=user_config", deviceId));
             });
 

@@ -26,7 +26,7 @@ namespace ApiModel.Commands
                 {
                     string id = (string)Arg;
                     ch = context.Get<ApiModulesRegistry>().Module<PlaylistModule>().Objects.Where(c => c.Id.Equals(id)).FirstOrDefault() ??
-                        (Channel)context.Get<ApiModulesRegistry>().Module<MixModule>().Objects.Where(c => c.Id.Equals(id)).FirstOrDefault();
+                        context.Get<ApiModulesRegistry>().Module<MixModule>().Objects.Where(c => c.Id.Equals(id)).FirstOrDefault();
                 }
                 else
                 {
