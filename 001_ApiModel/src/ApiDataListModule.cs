@@ -27,9 +27,9 @@ namespace ApiModel
             {
                 var propAttribute = GetType().GetProperty("Objects").GetCustomAttributes(true).Where(a => a.GetType() == typeof (JsonPropertyAttribute)).First() as JsonPropertyAttribute;
                 j.Remove(propAttribute.PropertyName);
-                var qq = Objects.Cast<ApiEditbleModel>().Where(o => o.Changed || o.Deleted || o.Created);
+                var changedObjects = Objects.Cast<ApiEditbleModel>().Where(o => o.Changed || o.Deleted || o.Created);
                 var array = new JArray();
-                foreach (var o in qq) array.Add(JObject.Parse(JsonConvert.SerializeObject(o, new ApiModelPutJsonConverter())));
+                foreach (var o in changedObjects) array.Add(JObject.Parse(JsonConvert.SerializeObject(o, new ApiModelPutJsonConverter())));
                 if (array.Count > 0)
                     j.Add(propAttribute.PropertyName, array);
             }

@@ -31,7 +31,7 @@ namespace ApiModel
             }
         }
 
-        private DayPlanSchedule getDayPlaySchedulesIn(DateTime dt)
+        private DayPlanSchedule getDayPlanScheduleIn(DateTime dt)
         {
             DayPlansModule dplm = context.Get<ApiModulesRegistry>().Module<DayPlansModule>();
             if (!dplm.Enabled) return null;
@@ -52,17 +52,17 @@ namespace ApiModel
                 currentDayPlanSchedule = null;
             }
 
-            DayPlanSchedule dps = getDayPlaySchedulesIn(dt);
+            DayPlanSchedule dps = getDayPlanScheduleIn(dt);
             if (dps != null && dps != currentDayPlanSchedule)
             {
                 currentDayPlanSchedule = dps;
-                Channel c1 = context.Get<ApiModulesRegistry>().Module<PlaylistModule>().Objects.Where(ch => ch.Id.Equals(dps.ChannelId)).SingleOrDefault();
-                if (c1 == null)
-                    c1 = context.Get<ApiModulesRegistry>().Module<MixModule>().Objects.Where(ch => ch.Id.Equals(dps.ChannelId)).SingleOrDefault();
+                Channel channel = context.Get<ApiModulesRegistry>().Module<PlaylistModule>().Objects.Where(ch => ch.Id.Equals(dps.ChannelId)).SingleOrDefault();
+                if (channel == null)
+                    channel = context.Get<ApiModulesRegistry>().Module<MixModule>().Objects.Where(ch => ch.Id.Equals(dps.ChannelId)).SingleOrDefault();
 
-                if (c1 != null) {
+                if (channel != null) {
                     context.Get<Logs>().Info(LOG_WHERE, $"{dps} Start play");
-                    Player.StartPlay(c1);
+                    Player.StartPlay(channel);
                 }
                 else {
                     context.Get<Logs>().Error(LOG_WHERE, $"{dps}. Канал не найден.");

@@ -62,9 +62,9 @@ namespace ApiModel
                 var ch = ctx.Get<ApiModulesRegistry>().Module<PlaylistModule>().Objects.Where(c => c.Id == chId).FirstOrDefault();
                 if (ch != null)
                 {
-                    var al = await ch.GetTagForDownload(ctx);
-                    if (al != null)
-                        return al;
+                    var tag = await ch.GetTagForDownload(ctx);
+                    if (tag != null)
+                        return tag;
                 }
             }
             return null;

@@ -380,7 +380,7 @@ namespace VelraVel
             if(reservDownloadTimer != null && !reservDownloadTimer.IsCancelled)
                 reservDownloadTimer.Dispose();
 
-            reservDownloadTimer = new ApiModel.Timer(BackgorundReserveDownload, 3000, Context.Get<ApiModulesRegistry>().Module<ConfigModule>().ReservTimeout * 60 * 1000);
+            reservDownloadTimer = new ApiModel.Timer(BackgroundReserveDownload, 3000, Context.Get<ApiModulesRegistry>().Module<ConfigModule>().ReservTimeout * 60 * 1000);
         }
 
         private void resumeAfterRols()
@@ -461,7 +461,7 @@ namespace VelraVel
             };
         }
 
-        private void BackgorundReserveDownload()
+        private void BackgroundReserveDownload()
         {
             Context.Get<TracksDownloadController>().DownloadChannel(State.Channel);
         }

@@ -100,13 +100,13 @@ namespace VelraVel
                         // The dialog runs through a dispatcher callback, and its nullable result
                         // is carried back via a TaskCompletionSource. Only an explicit true (a
                         // file confirmed) leads to playback. Cancel gives false and plays nothing.
-                        var dialogCompetion = new TaskCompletionSource<bool?>();
+                        var dialogCompletion = new TaskCompletionSource<bool?>();
                         await System.Windows.Threading.Dispatcher.CurrentDispatcher.BeginInvoke(new Action(() =>
                         {
-                            dialogCompetion.SetResult(dialog.ShowDialog());
+                            dialogCompletion.SetResult(dialog.ShowDialog());
                         }));
 
-                        bool? result = await dialogCompetion.Task;
+                        bool? result = await dialogCompletion.Task;
 
                         if (result == true)
                         {
